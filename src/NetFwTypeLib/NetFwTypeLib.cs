@@ -44,6 +44,11 @@ namespace NetFwTypeLib
         bool ExceptionsNotAllowed { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(3)]get; [DispId(3), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][param: In]set; }
     }
 
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2")]
+    public interface INetFwRule
+    {
+    }
+
     /// <summary>
     /// Created from the HNetCfg.FWRule ProgID; calls resolve through the dispatch IDs below, so
     /// skipped members do not shift the mapping.
