@@ -79,7 +79,7 @@ namespace ZaldaNor
                     MessageBox.Show("iTools is required to use Evritor Firmware Management Tool." + "\n" + "Please install iTools version 9.85 or higher." + "\n"
                         + "It can be downloaded from : https://downloads.example/downloads " + "\n" +
                         "Evritor Firmware Management Tool Setup  would be aborted now.",
-                                     "EPack Firmware Management Tool Setup", MessageBoxButtons.OK, MessageBoxIcon.Exclamation,
+                                     "Evritor Firmware Management Tool Setup", MessageBoxButtons.OK, MessageBoxIcon.Exclamation,
                                      MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                     return ActionResult.Failure;
                 }
@@ -175,7 +175,7 @@ namespace ZaldaNor
         public static bool CheckIfiToolsIsInstalled()
         {
             int mayorVersionRequired = 9;
-            int minorVersionRequired = 87;
+            int minorVersionRequired = 85;
             try
             {
                 // A missing key leaves rk null, and a value without a dot makes versions[1] throw;
@@ -185,8 +185,8 @@ namespace ZaldaNor
                 string[] versions = (rk.GetValue(null).ToString()).Split('.');
                 int mayorVersion = Int32.Parse(versions[0]);
                 int minorVersion = Int32.Parse(versions[1]);
-                // A higher major version passes whatever its minor. For example, 10.0 passes, 9.87
-                // passes and 9.86 fails.
+                // A higher major version passes whatever its minor. For example, 10.0 passes, 9.85
+                // passes and 9.84 fails.
                 if (mayorVersion > mayorVersionRequired)
                 {
                     return true;

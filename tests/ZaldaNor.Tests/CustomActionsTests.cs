@@ -39,12 +39,12 @@ namespace ZaldaNor.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(ITOOLS_KEY, false);
                 Assert.False(CustomActions.CheckIfiToolsIsInstalled());
 
-                foreach (var version in new[] { "10.0", "9.99" })
+                foreach (var version in new[] { "10.0", "9.99", "9.85" })
                 {
                     SetiToolsVersion(version);
                     Assert.True(CustomActions.CheckIfiToolsIsInstalled(), version);
                 }
-                foreach (var version in new[] { "9.0", "9" })
+                foreach (var version in new[] { "9.84", "9.0", "9" })
                 {
                     SetiToolsVersion(version);
                     Assert.False(CustomActions.CheckIfiToolsIsInstalled(), version);
