@@ -163,7 +163,7 @@ namespace ZaldaNor.Helpers
                 // must match the real executable, or the rule never applies.
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    ApplicationPath = @"C:\Program Files (x86)\Eurotherm\Evritor Firmware Management Tool\EvritorFirmwareManagementTool.exe";
+                    ApplicationPath = @"C:\Program Files (x86)\Evritor\Evritor Firmware Management Tool\EvritorFirmwareManagementTool.exe";
                 }
                 else
                 {
@@ -213,7 +213,7 @@ namespace ZaldaNor.Helpers
                 string ApplicationPath = "";
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    ApplicationPath = @"C:\Program Files (x86)\Eurotherm\Evritor Firmware Management Tool\EvritorFirmwareManagementTool.exe";
+                    ApplicationPath = @"C:\Program Files (x86)\Evritor\Evritor Firmware Management Tool\EvritorFirmwareManagementTool.exe";
                 }
                 else
                 {
