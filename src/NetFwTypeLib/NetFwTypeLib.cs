@@ -27,14 +27,14 @@ namespace NetFwTypeLib
     /// TypeIdentifier enables type equivalence, so this local declaration is treated as the same
     /// type as the typelib's INetFwPolicy2.
     /// </summary>
-    [TypeIdentifier("98325047-C671-4174-8D81-DEFCD3F03186", "NetFwTypeLib.INetFwPolicy2"), ComImport, Guid("98325047-C671-4174-8D81-DEFCD3F03186"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+    [TypeIdentifier("98325047-C671-4174-8D81-DEFCD3F03186", "NetFwTypeLib.INetFwPolicy2"), ComImport, Guid("98325047-C671-4174-8D81-DEFCD3F03186"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwPolicy2
     {
         [DispId(7)]
         INetFwRules Rules { [DispId(7), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][return: MarshalAs(UnmanagedType.Interface)]get; }
     }
 
-    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("174A0DDA-E9F9-449D-993B-21AB667CA456")]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("174A0DDA-E9F9-449D-993B-21AB667CA456")]
     public interface INetFwProfile
     {
         [DispId(2)]
@@ -53,7 +53,7 @@ namespace NetFwTypeLib
     /// Created from the HNetCfg.FWRule ProgID; calls resolve through the dispatch IDs below, so
     /// skipped members do not shift the mapping.
     /// </summary>
-    [InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("9C27C8DA-189B-4DDE-89F7-8B39A316782C"), ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("9C27C8DA-189B-4DDE-89F7-8B39A316782C"), ComImport]
     public interface INetFwRule2 : INetFwRule
     {
         [DispId(1)]
@@ -90,7 +90,7 @@ namespace NetFwTypeLib
     /// <summary>
     /// Enumerable, so LINQ OfType can filter the rules by name.
     /// </summary>
-    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
     public interface INetFwRules : IEnumerable
     {
         [DispId(2), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
