@@ -124,7 +124,7 @@ namespace ZaldaNor
         {
             try
             {
-                Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\Wow6432Node\Evritor\EvritorFirmwareManagementTool");
+                RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).DeleteSubKey(@"SOFTWARE\Evritor\EvritorFirmwareManagementTool");
             }
             catch (Exception ex)
             { 

@@ -9,7 +9,9 @@ namespace ZaldaNor.Tests
     public class CustomActionsTests
     {
         private const string ITOOLS_KEY = @"Software\Evritor\Install History\iTools";
-        private const string SETTINGS_KEY = @"SOFTWARE\Wow6432Node\Evritor\EvritorFirmwareManagementTool";
+        // The key as the 32-bit registry view shows it: under Wow6432Node on a 64-bit Windows, at this
+        // path on a 32-bit one and under Mono, which has one view.
+        private const string SETTINGS_KEY = @"SOFTWARE\Evritor\EvritorFirmwareManagementTool";
 
         private static void SetiToolsVersion(object version)
         {
