@@ -174,7 +174,7 @@ namespace ZaldaNor
         /// </summary>
         public static bool CheckIfiToolsIsInstalled()
         {
-            int mayorVersionRequired = 9;
+            int majorVersionRequired = 9;
             int minorVersionRequired = 85;
             try
             {
@@ -183,15 +183,15 @@ namespace ZaldaNor
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools");
                 rk.GetValueNames();
                 string[] versions = (rk.GetValue(null).ToString()).Split('.');
-                int mayorVersion = Int32.Parse(versions[0]);
+                int majorVersion = Int32.Parse(versions[0]);
                 int minorVersion = Int32.Parse(versions[1]);
                 // A higher major version passes whatever its minor. For example, 10.0 passes, 9.85
                 // passes and 9.84 fails.
-                if (mayorVersion > mayorVersionRequired)
+                if (majorVersion > majorVersionRequired)
                 {
                     return true;
                 }
-                else if ((mayorVersion == mayorVersionRequired) && (minorVersion >= minorVersionRequired))
+                else if ((majorVersion == majorVersionRequired) && (minorVersion >= minorVersionRequired))
                 {
                     return true;
                 }
