@@ -137,27 +137,27 @@ namespace ZaldaNor.Helpers
                 var policy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
                 // Looks up any existing rule with the same name, so that reinstalling replaces it
                 // rather than adding a duplicate.
-                var DalnovelFWToolTCPRules = policy.Rules.OfType<INetFwRule2>().Where(x => x.Name == UDPRuleName).FirstOrDefault();
-                if (DalnovelFWToolTCPRules != null)
+                var DalnovelFWToolUDPRules = policy.Rules.OfType<INetFwRule2>().Where(x => x.Name == UDPRuleName).FirstOrDefault();
+                if (DalnovelFWToolUDPRules != null)
                 {
                     // Firwall Rule is already there in policy
                     //Enable it 
-                    DalnovelFWToolTCPRules.Enabled = true;
+                    DalnovelFWToolUDPRules.Enabled = true;
                     // Remove works by name; re-adding afterwards keeps exactly one rule with this
                     // name.
                     policy.Rules.Remove(UDPRuleName);
                 }
                 //Add the rule in the Firewall
-                var theOUTBOUNDRule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
-                theOUTBOUNDRule.Enabled = true;
-                theOUTBOUNDRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
+                var inboundRule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                inboundRule.Enabled = true;
+                inboundRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
                 // Protocol numbers follow the IANA assignment, where 17 is UDP.
-                theOUTBOUNDRule.Protocol = 17;//UDP
-                theOUTBOUNDRule.Description = "Inbound UDP for Evritor Firmware Management Tool ";
-                theOUTBOUNDRule.Name = UDPRuleName;
+                inboundRule.Protocol = 17;//UDP
+                inboundRule.Description = "Inbound UDP for Evritor Firmware Management Tool ";
+                inboundRule.Name = UDPRuleName;
                 // 0x7fffffff selects every firewall profile: domain, private and public.
-                theOUTBOUNDRule.Profiles = 0x7fffffff;
-                theOUTBOUNDRule.InterfaceTypes = "All";
+                inboundRule.Profiles = 0x7fffffff;
+                inboundRule.InterfaceTypes = "All";
                 string ApplicationPath = "";
                 // A 64-bit OS installs the 32-bit tool under Program Files (x86). The rule's path
                 // must match the real executable, or the rule never applies.
@@ -170,8 +170,8 @@ namespace ZaldaNor.Helpers
                     ApplicationPath = @"C:\Program Files\Evritor\Evritor Firmware Management Tool\EvritorFirmwareManagementTool.exe";
                 }
                 
-                theOUTBOUNDRule.ApplicationName = ApplicationPath;
-                policy.Rules.Add(theOUTBOUNDRule);
+                inboundRule.ApplicationName = ApplicationPath;
+                policy.Rules.Add(inboundRule);
 
 
                 return true;
@@ -200,16 +200,16 @@ namespace ZaldaNor.Helpers
                     policy.Rules.Remove(TCPRuleName);
                 }
                 //Add the rule in the Firewall
-                var theOUTBOUNDRule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
-                theOUTBOUNDRule.Enabled = true;
-                theOUTBOUNDRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
+                var inboundRule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                inboundRule.Enabled = true;
+                inboundRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
                 // Protocol 6 is TCP under the IANA numbering.
-                theOUTBOUNDRule.Protocol = 6;
-                theOUTBOUNDRule.Description = "Inbound TCP for Evritor Firmware Management Tool ";
-                theOUTBOUNDRule.Name = TCPRuleName;
+                inboundRule.Protocol = 6;
+                inboundRule.Description = "Inbound TCP for Evritor Firmware Management Tool ";
+                inboundRule.Name = TCPRuleName;
                 // Applies to all profiles, the same as the UDP rule.
-                theOUTBOUNDRule.Profiles = 0x7fffffff;
-                theOUTBOUNDRule.InterfaceTypes = "All";
+                inboundRule.Profiles = 0x7fffffff;
+                inboundRule.InterfaceTypes = "All";
                 string ApplicationPath = "";
                 if (Environment.Is64BitOperatingSystem)
                 {
@@ -219,8 +219,8 @@ namespace ZaldaNor.Helpers
                 {
                     ApplicationPath = @"C:\Program Files\Evritor\Evritor Firmware Management Tool\EvritorFirmwareManagementTool.exe";
                 }
-                theOUTBOUNDRule.ApplicationName = ApplicationPath;
-                policy.Rules.Add(theOUTBOUNDRule);
+                inboundRule.ApplicationName = ApplicationPath;
+                policy.Rules.Add(inboundRule);
                 return true;
             }
             catch (Exception ex)
