@@ -155,7 +155,6 @@ namespace ZaldaNor
         public static bool CheckifDiskSpaceIsAvailable()
         {
             DriveInfo CDrive = new DriveInfo("C");
-            long totalSize = CDrive.TotalSize / (1024 * 1024);
             double availableFreeSpace = CDrive.TotalFreeSpace / (1024 * 1024);
             if (availableFreeSpace >= 1024.00)
             {
@@ -181,7 +180,6 @@ namespace ZaldaNor
                 // A missing key leaves rk null, and a value without a dot makes versions[1] throw;
                 // the catch turns both cases into "not installed".
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools");
-                rk.GetValueNames();
                 string[] versions = (rk.GetValue(null).ToString()).Split('.');
                 int majorVersion = Int32.Parse(versions[0]);
                 int minorVersion = Int32.Parse(versions[1]);

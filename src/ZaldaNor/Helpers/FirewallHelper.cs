@@ -133,7 +133,6 @@ namespace ZaldaNor.Helpers
             try
             {
 
-                INetFwMgr mgr = (INetFwMgr)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwMgr"));
                 var policy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
                 // Looks up any existing rule with the same name, so that reinstalling replaces it
                 // rather than adding a duplicate.
@@ -188,7 +187,6 @@ namespace ZaldaNor.Helpers
             try
             {
 
-                INetFwMgr mgr = (INetFwMgr)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwMgr"));
                 var policy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
                 // Case - Remove Rule                
                 var DalnovelFWToolTCPRules = policy.Rules.OfType<INetFwRule2>().Where(x => x.Name == TCPRuleName).FirstOrDefault();
@@ -237,8 +235,6 @@ namespace ZaldaNor.Helpers
         {
             try
             {
-                // Create the FirewallManager object. 
-                INetFwMgr mgr = (INetFwMgr)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwMgr"));
                 var policy2 = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
                 var DalnovelFWToolTCPRules = policy2.Rules.OfType<INetFwRule2>().Where(x => x.Name == TCPRuleName).FirstOrDefault();
@@ -265,7 +261,6 @@ namespace ZaldaNor.Helpers
         {
             try
             {
-                INetFwMgr mgr = (INetFwMgr)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwMgr"));
                 var policy2 = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
                 var DalnovelFWToolUDPRules = policy2.Rules.OfType<INetFwRule2>().Where(x => x.Name == UDPRuleName).FirstOrDefault();
